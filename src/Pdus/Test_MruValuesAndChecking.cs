@@ -1,5 +1,5 @@
 using Obtario.Obex.Pdus;
-using Obtario.Tests.Infra;
+using Obtario.TestsInfrastructure;
 using System;
 using NUnit.Framework;
 

@@ -58,7 +58,7 @@ namespace Obtario.Obex.Tests.Pdus
         }
 
         [Test]
-        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\r\nParameter name: length")]
+        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\nParameter name: length")]
         public void zeroBytes()
         {
             byte[] buffer = new byte[] { };
@@ -70,7 +70,7 @@ namespace Obtario.Obex.Tests.Pdus
             Assert.AreEqual(-3, pduLength, "extraLength");
         }
         [Test]
-        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\r\nParameter name: length")]
+        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\nParameter name: length")]
         public void zeroBytes_Parse()
         {
             byte[] buffer = new byte[] { };
@@ -78,7 +78,7 @@ namespace Obtario.Obex.Tests.Pdus
         }
 
         [Test]
-        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\r\nParameter name: length")]
+        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\nParameter name: length")]
         public void oneBytes()
         {
             byte[] buffer = new byte[] { 0xA0 };
@@ -89,7 +89,7 @@ namespace Obtario.Obex.Tests.Pdus
         }
 
         [Test]
-        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\r\nParameter name: length")]
+        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\nParameter name: length")]
         public void oneBytes_Parse()
         {
             byte[] buffer = new byte[] { 0xA0 };
@@ -108,7 +108,7 @@ namespace Obtario.Obex.Tests.Pdus
         }
 
         [Test]
-        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\r\nParameter name: length")]
+        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\nParameter name: length")]
         public void twoBytesOneMissing()
         {
             // The length field is cut off after its first byte, so the length cannot be read.
@@ -119,7 +119,7 @@ namespace Obtario.Obex.Tests.Pdus
             Assert.AreEqual(-1, pduLength, "extraLength");
         }
         [Test]
-        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\r\nParameter name: length")]
+        [ExpectedException(typeof(ArgumentOutOfRangeException), "Parse PDU is longer than the input buffer.\nParameter name: length")]
         public void twoBytesOneMissing_Parse()
         {
             byte[] buffer = new byte[] { 0x90, 0x00 };
