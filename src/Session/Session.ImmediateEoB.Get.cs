@@ -30,7 +30,7 @@ namespace Obtario.Obex.Tests.Session
 			var outs = new MemoryStream(64);
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);
-			var os= Test_Session_Get.Factory_ObexSessionBig(pps);
+			var os= Test_Session_GetStream.Factory_ObexSessionBig(pps);
 
 			ObexGetStream gos =os.Get(null);
 
@@ -63,7 +63,7 @@ namespace Obtario.Obex.Tests.Session
 			var outs = new MemoryStream(64);
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);
-			var os= Test_Session_Get.Factory_ObexSessionBig(pps);
+			var os= Test_Session_GetStream.Factory_ObexSessionBig(pps);
 
 			// Get has already sent its request and received the ConEoB reply, so Close has no
 			// Abort to send.
@@ -88,7 +88,7 @@ namespace Obtario.Obex.Tests.Session
 			var outs = new MemoryStream(64);
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);
-			var os= Test_Session_Get.Factory_ObexSessionBig(pps);
+			var os= Test_Session_GetStream.Factory_ObexSessionBig(pps);
 
 			ObexGetStream gos =os.Get(null);
 
@@ -118,7 +118,7 @@ namespace Obtario.Obex.Tests.Session
 			var outs = new MemoryStream(64);
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);
-			var os= Test_Session_Get.Factory_ObexSessionBig(pps);
+			var os= Test_Session_GetStream.Factory_ObexSessionBig(pps);
 
 			ObexGetStream gos =os.Get(null);
 

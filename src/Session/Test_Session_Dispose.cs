@@ -23,7 +23,7 @@ namespace Obtario.Obex.Tests.Session
             Assert.IsTrue(mainStrimm.CanWrite);
             Assert.IsTrue(mainStrimm.CanRead);
             //
-            var obexSess = Test_Session_Misc.Factory_ObexSession(mainStrimm);
+            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStrimm);
             //
             Assert.IsTrue(mainStrimm.CanWrite);
             Assert.IsTrue(mainStrimm.CanRead);
@@ -36,7 +36,7 @@ namespace Obtario.Obex.Tests.Session
             Assert.IsTrue(mainStrimm.CanWrite);
             Assert.IsTrue(mainStrimm.CanRead);
             //
-            var obexSess = Test_Session_Misc.Factory_ObexSession(mainStrimm);
+            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStrimm);
             obexSess.Dispose();
             //
             Assert.IsFalse(mainStrimm.CanWrite);
@@ -50,7 +50,7 @@ namespace Obtario.Obex.Tests.Session
             Assert.IsTrue(mainStrimm.CanWrite);
             Assert.IsTrue(mainStrimm.CanRead);
             //
-            var obexSess = Test_Session_Misc.Factory_ObexSession(mainStrimm);
+            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStrimm);
             // With CloseInput false, the caller keeps ownership of the stream.
             obexSess.CloseInput = false;
             obexSess.Dispose();
@@ -67,7 +67,7 @@ namespace Obtario.Obex.Tests.Session
             Assert.IsTrue(mainStrimm.CanWrite);
             Assert.IsTrue(mainStrimm.CanRead);
             //
-            var obexSess = Test_Session_Misc.Factory_ObexSession(mainStrimm);
+            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStrimm);
             obexSess.Dispose();
             Assert.IsFalse(mainStrimm.CanWrite);
             Assert.IsFalse(mainStrimm.CanRead);
@@ -82,7 +82,7 @@ namespace Obtario.Obex.Tests.Session
             = new byte[] { 0x90, 0x00, 0x03 };
 
         [Test]
-        [ExpectedException(typeof(IOException), "Unable to read data from the transport connection: A blocking operation was interrupted by a call to WSACancelBlockingCall.")]
+        [ExpectedException(typeof(IOException), "Unable to read data from the transport connection: interrupted.")]
         public void disposeDuringGetStreamRead()
         {
             // A socket pair is used so that reads really block, unlike a MemoryStream, which
@@ -112,7 +112,7 @@ namespace Obtario.Obex.Tests.Session
         }
 
         [Test]
-        [ExpectedException(typeof(IOException), "Unable to read data from the transport connection: A blocking operation was interrupted by a call to WSACancelBlockingCall.")]
+        [ExpectedException(typeof(IOException), "Unable to read data from the transport connection: interrupted.")]
         public void disposeDuringSetPath()
         {
             var to = new PairSocketStream();

@@ -577,7 +577,7 @@ namespace Obtario.Obex.Tests.Session
         }
         [Test]
         [ExpectedException(typeof(ArgumentOutOfRangeException), 
-"Must be in range 0 to UInt32.MaxValue, although higher values are currently discarded.\r\nParameter name: length")]
+"Must be in range 0 to UInt32.MaxValue, although higher values are currently discarded.\nParameter name: length")]
         public void putLengthNegative100()
         {
             var src = new MemoryStream(0);
