@@ -28,6 +28,25 @@ namespace Obtario.Obex.Tests.Session
         }
 
         [Test]
+        public void setPath_afterRefusedDelete()
+        {
+            var outs = new MemoryStream(64);
+            var ins = new MemoryStream(new byte[] { 0xC4, 0x00, 0x03, 0xA0, 0x00, 0x03 }, false);
+            ObexClientSession sess = Test_Session_Put.Factory_ObexSessionBig(new PairOfStream(ins, outs));
+
+            // The refusal ends the Delete, so the session takes the next operation.
+            var ex = Assert.Throws<ObexResponseException>(() => sess.Delete("a"));
+            Assert.AreEqual("Unexpected OBEX response code: 0xC4 (NotFound).", ex.Message);
+            sess.SetPath(null);
+
+            byte[] expected = {
+                0x82, 0x00, 0x0A, 0x01, 0x00, 0x07, 0x00, (byte)'a', 0x00, 0x00,
+                0x85, 0x00, 0x08, 0x02, 0x00, 0x01, 0x00, 0x03,
+            };
+            Tests_Values.Assert_AreEqual_Buffer(expected, outs.GetBuffer(), (int)outs.Length);
+        }
+
+        [Test]
         public void getTo_ManyPackets()
         {
             byte[] responses = {
