@@ -28,7 +28,6 @@ namespace Obtario.Obex.Pdus
         Success = 0xA0,
         OK = 0xA0,
         BadRequest = 0xC0,
-        Forbidden = 0xC3,
         NotFound = 0xC4,
         NotImplemented = 0xD1,
         /// <summary>
@@ -61,7 +60,6 @@ namespace Obtario.Obex.Pdus
         UnusedOneByte = 0xB0,
         Count = 0xC0,
         Length = 0xC3,
-        Time4Byte = 0xC4,
         ConnectionId = 0xCB,
         CreatorId = 0xCF,
     }
