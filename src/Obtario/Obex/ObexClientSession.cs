@@ -109,9 +109,17 @@ namespace Obtario.Obex
                 if (m_op != op) {
                     throw new InvalidOperationException("Internal error: Ending a non-active operation.");
                 }
-                m_op = ActiveOperation.None;
-                m_opStream = null;
+                ClearOp();
             }
+        }
+
+        /// <summary>
+        /// Leaves no operation active; called under m_opLock.
+        /// </summary>
+        void ClearOp()
+        {
+            m_op = ActiveOperation.None;
+            m_opStream = null;
         }
 
         void StartStreamOp(ActiveOperation op, Stream owner)
@@ -129,8 +137,7 @@ namespace Obtario.Obex
         {
             lock (m_opLock) {
                 if (m_opStream == owner) {
-                    m_op = ActiveOperation.None;
-                    m_opStream = null;
+                    ClearOp();
                 }
             }
         }
@@ -451,8 +458,7 @@ namespace Obtario.Obex
                 WriteOneReadOneResponseIs(m_pdus.CreateRequest(ObexOpcode.Abort, headers), ObexResponseCode.Success);
             } finally {
                 lock (m_opLock) {
-                    m_op = ActiveOperation.None;
-                    m_opStream = null;
+                    ClearOp();
                 }
                 m_aborting = false;
             }
