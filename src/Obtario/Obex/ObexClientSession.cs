@@ -164,10 +164,7 @@ namespace Obtario.Obex
                 throw new ProtocolViolationException("Received PDU is bigger than our buffer size.");
             }
             ReadFully(buffer, 0, 3);
-            length = (buffer[1] << 8) | buffer[2];
-            if (length < 3) {
-                throw new ProtocolViolationException("Illegal length field value.");
-            }
+            length = ObexPduFactory.ReadLengthField(buffer, 1);
             if (length > buffer.Length) {
                 throw new ProtocolViolationException("Received PDU is bigger than our buffer size.");
             }
@@ -189,12 +186,14 @@ namespace Obtario.Obex
             }
         }
 
-        internal ObexParsedResponsePdu readResponse()
+        internal ObexParsedResponsePdu readResponse(ObexPduType replyType = ObexPduType.Response)
         {
             byte[] buffer;
             int length;
             readPdu(out buffer, out length);
-            return m_pdus.ParseResponse(buffer, length);
+            return replyType == ObexPduType.ResponseToConnect
+                ? m_pdus.ParseResponseToConnect(buffer, length)
+                : m_pdus.ParseResponse(buffer, length);
         }
 
         /// <summary>
@@ -213,12 +212,7 @@ namespace Obtario.Obex
                     Monitor.Wait(m_readLock);
                 }
                 try {
-                    byte[] buffer;
-                    int length;
-                    readPdu(out buffer, out length);
-                    return replyType == ObexPduType.ResponseToConnect
-                        ? m_pdus.ParseResponseToConnect(buffer, length)
-                        : m_pdus.ParseResponse(buffer, length);
+                    return readResponse(replyType);
                 } finally {
                     ++m_readTicket;
                     Monitor.PulseAll(m_readLock);

@@ -314,7 +314,7 @@ namespace Obtario.Obex.Pdus
             return new ArgumentOutOfRangeException("length", "Parse PDU is longer than the input buffer.");
         }
 
-        static int ReadLengthField(byte[] buffer, int offset)
+        internal static int ReadLengthField(byte[] buffer, int offset)
         {
             int value = (buffer[offset] << 8) | buffer[offset + 1];
             if (value < PduHeaderLength) {
