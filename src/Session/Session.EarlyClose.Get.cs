@@ -740,6 +740,7 @@ namespace Obtario.Obex.Tests.Session
 			Tests_Values.Assert_AreEqual_Buffer(GetMany_ExpectedReq, outbuf, outlen);
 		}
 
+		[Test]
 		[ExpectedException(typeof(System.Net.ProtocolViolationException),"Get Final PDU does not contains EndOfBody")]
 		public void getMany_finalWithNoEoB() {
 			var outx = new MemoryStream();
