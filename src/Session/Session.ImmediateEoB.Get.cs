@@ -37,7 +37,7 @@ namespace Obtario.Obex.Tests.Session
 			byte[] buff = new byte[10];
 			// The first Read has to consume this packet before it can tell the body is empty, so
 			// it returns 0 only after parsing the EndOfBody header.
-			gos.Read (buff, 0, buff.Length); /* the complication with ConEoB is that it 
+			Assert.AreEqual(0, gos.Read (buff, 0, buff.Length)); /* the complication with ConEoB is that it 
 				 * can be identified late, with respect of the
 				 * beginning of its PDU; in this case the body
 				 *is actually empty, but we will be able to
