@@ -140,7 +140,7 @@ namespace Obtario.Obex.Tests.Session
                 }
                 // The connection id is added before the PDU is built, so it comes first among the
                 // headers.
-                AddConnectionIdIf(headers);
+                headers = AddConnectionIdIf(headers);
                 var reqPdu = PduFactory.CreateRequest(ObexOpcode.Delete, headers);
                 // Any response other than OK is treated as a failure of the delete.
                 WriteOneReadOneResponseIs(reqPdu, ObexResponseCode.OK);
