@@ -101,6 +101,7 @@ namespace Obtario.Obex.Tests.Session
                     // then breaks that Read with an IOException.
                     mre.WaitOne(100, false);
                     obexSess.Dispose();
+                    to.StreamA.Close();
                 }
             };
             IAsyncResult ar = del.BeginInvoke(null, null, null);
@@ -124,6 +125,7 @@ namespace Obtario.Obex.Tests.Session
                 {
                     mre.WaitOne(100, false);
                     obexSess.Dispose();
+                    to.StreamA.Close();
                 }
             };
             IAsyncResult ar = del.BeginInvoke(null, null, null);
