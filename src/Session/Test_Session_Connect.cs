@@ -31,9 +31,9 @@ namespace Obtario.Obex.Tests.Session
         {
             connectSimple();
             connectGivesConnId();
-            connectNonOkResponse();
-            connectShortResponseAndEof();
-            connectNonConnectTypeResponse();
+            Assert.Throws<ObexResponseException>(connectNonOkResponse);
+            Assert.Throws<EndOfStreamException>(connectShortResponseAndEof);
+            Assert.Throws<ProtocolViolationException>(connectNonConnectTypeResponse);
         }
 
         #region Connect
