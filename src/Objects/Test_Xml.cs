@@ -177,6 +177,7 @@ namespace Obtario.Obex.Tests.Objects
             Stream s = (Stream)res.GetEntity(
                 new Uri("file:///C:/temp/not-exist.dtd"),null,typeof(System.IO.Stream));
         }
+        [Test]
         [ExpectedException(typeof(WebException))]
         public void fclUrlResolverHttpUriNonExists()
         {
