@@ -20,10 +20,13 @@ namespace Obtario.Obex.Tests.Pdus
         public void doAll()
         {
             __MOVE____makeConnBytes();
-            zeroBytes();
-            oneBytes();
+            Assert.Throws<ArgumentOutOfRangeException>(zeroBytes);
+            Assert.Throws<ArgumentOutOfRangeException>(zeroBytes_Parse);
+            Assert.Throws<ArgumentOutOfRangeException>(oneBytes);
+            Assert.Throws<ArgumentOutOfRangeException>(oneBytes_Parse);
             threeBytesExact();
-            twoBytesOneMissing();
+            Assert.Throws<ArgumentOutOfRangeException>(twoBytesOneMissing);
+            Assert.Throws<ArgumentOutOfRangeException>(twoBytesOneMissing_Parse);
             fourBytes1Extra();
             onethouBytes997Extra();
         }
