@@ -14,15 +14,15 @@ namespace Obtario.Obex.Tests.Session
 		/// </summary>
 		public static readonly byte[] GetMany_CloseAfter2Reads_Response = {
 			/* 1 */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13,
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 			/* 2 */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13,
 				 11, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 			/* 3 */
-				(byte) Oc.ConEoB, 0,3
+				(byte) Oc.SuccessFinal, 0,3
 		};
 		/// <summary>
 		/// Two bare Gets (length 3, Final bit set), then a bare Abort sent by the early Close. No
@@ -41,40 +41,40 @@ namespace Obtario.Obex.Tests.Session
 		/// </summary>
 		public static readonly byte[] GetMany_CloseAfter2Reads_ThenGood_Response = {
 			/* 1 */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13, 
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 			/* 2 */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, 
 				 11, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 			/* 3 */
-				(byte) Oc.ConEoB, 0, 3,
+				(byte) Oc.SuccessFinal, 0, 3,
 
 			/* for 2nd Get session */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13, 
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 			/* 2 */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, 
 				 11, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13, 
 				 21, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, 
 				 31, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, 
 				 41, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-				(byte) Oc.ConEoB, 0, 6,
+				(byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 		};
 
 		/// <summary>
 		/// The second transfer needs six Gets: five answered by Body packets and one answered by
-		/// the ConEoB that ends the body.
+		/// the SuccessFinal that ends the body.
 		/// </summary>
 		public static readonly byte[] GetMany_CloseAfter2Reads_ThenGood_ExpectedReq = {
 			/* for first Get session */
@@ -102,34 +102,34 @@ namespace Obtario.Obex.Tests.Session
 		/// </summary>
 		public static readonly byte[] GetMany_CloseAfter2Reads_Bad_ThenGood_Response = {
 			/* 1 */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13, 
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 			/* 2 */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, 
 				 11, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 			/* 3 */
 				(byte) Oc.NotImplemented | (byte) Feat.Final, 0, 3,
 
 			/* for 2nd Get session */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13, 
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 			/* 2 */
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, 
 				 11, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13, 
 				 21, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, 
 				 31, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, 
 				 41, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-				(byte) Oc.ConEoB, 0, 6,
+				(byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 		};
 
@@ -273,26 +273,26 @@ namespace Obtario.Obex.Tests.Session
 	public class Test_Session_GetStream
 	{
 		/// <summary>
-		/// Five Body packets of 10 data bytes each, then ConEoB holding an empty EndOfBody.
+		/// Five Body packets of 10 data bytes each, then SuccessFinal holding an empty EndOfBody.
 		/// </summary>
 		public static readonly byte[] GetMany_Response= {
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13, /* 0 .. 15+3 */
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
 
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, /* 16 .. 31+32 */
 				 11, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13, /* 32 .. 47+48 */
 				 21, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, /* 48 .. 63 +64 */
 				 31, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0, 13, /* 64 .. 79 + 80*/
 				 41, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-				(byte) Oc.ConEoB, 0, 6,
+				(byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 		};
 		/// <summary>
@@ -350,13 +350,13 @@ namespace Obtario.Obex.Tests.Session
 		[Test]
 		public void getOne() {
 			byte[] GetOne_Response= {
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13,
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.ConEoB, 0, 6,
+		                (byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 			};
-			// Two bare Gets. The second one collects the ConEoB reply.
+			// Two bare Gets. The second one collects the SuccessFinal reply.
 			byte[] expectedClientPackets = {
 				(byte) Oc.Get | (byte) Feat.Final,  0, 3,
 				(byte) Oc.Get | (byte) Feat.Final,  0, 3
@@ -388,10 +388,10 @@ namespace Obtario.Obex.Tests.Session
 		[Test]
 		public void getOne_wConnId() {
 			byte[] GetOne_Response= {
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13,
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.ConEoB, 0, 6,
+		                (byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 			};
 			// The connection id header is 5 bytes (id byte plus a four-byte big-endian value 127),
@@ -430,10 +430,10 @@ namespace Obtario.Obex.Tests.Session
 		[Test]
 		public void getOne_wNameAndType() {
 			byte[] GetOne_Response= {
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13,
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.ConEoB, 0, 6,
+		                (byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 			};
 			// Name is 17 = 3 + "aa.txt" in two-byte big-endian units with a null terminator (7 ×
@@ -474,10 +474,10 @@ namespace Obtario.Obex.Tests.Session
 		[Test]
 		public void getOne_wTypeAlone_isDefaultGet() {
 			byte[] GetOne_Response= {
-		                (byte) Oc.OkFinal, 0, 16,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13,
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.ConEoB, 0, 6,
+		                (byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 			};
 			// When Name is null, no Name header is sent: 3 + 14 = 17.
@@ -516,11 +516,11 @@ namespace Obtario.Obex.Tests.Session
 			// The first reply is a bare one with no body. It answers the non-final Get that
 			// carries only Name.
 			byte[] GetOne_Response= {
-				(byte) Oc.OkFinal, 0, 3,
-		                (byte) Oc.OkFinal, 0, 16,
+				(byte) Oc.ContinueFinal, 0, 3,
+		                (byte) Oc.ContinueFinal, 0, 16,
 				(byte) Hc.Body, 0,13,
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.ConEoB, 0, 6,
+		                (byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 			};
 			// The limit is 20: 3 + 17 for Name fills the first packet exactly. That packet is sent
@@ -563,14 +563,14 @@ namespace Obtario.Obex.Tests.Session
 			// Reply headers that are not Body, like Description and Count, must be skipped without
 			// adding anything to the body. 21 = 3 + 5 (Count) + 13 (Body).
 			byte[] GetOne_Response= {
-				(byte) Oc.OkFinal, 0, 16, /* To confirm receipt of the Put */
+				(byte) Oc.ContinueFinal, 0, 16, /* To confirm receipt of the Put */
 				(byte) Hc.Description, 0,13,
 				 (byte) 0, (byte) 'a', (byte) 0, (byte) 'b', (byte) 0, (byte) 'c', (byte) 0, (byte) 'd', (byte) 0,  (byte) 0,
-		                (byte) Oc.OkFinal, 0, 21,
+		                (byte) Oc.ContinueFinal, 0, 21,
 				(byte) Hc.Count, 0,0,0,1, /* Count, 1 */
 				(byte) Hc.Body, 0,13,
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-		                (byte) Oc.ConEoB, 0, 6,
+		                (byte) Oc.SuccessFinal, 0, 6,
 				(byte) Hc.EndOfBody, 0, 3
 			};
 			// With only the peer MRU small, the requests are split exactly as in the both-small
@@ -650,7 +650,7 @@ namespace Obtario.Obex.Tests.Session
 			// sends that request before any Read, and the check just below relies on this.
 			var outs1 = new MemoryStream(64); /* 64 = some large debugging vale */
 			byte[] GetZeroLengthBody_Response = {
-				(byte) Oc.ConEoB, /* EmptyBodyPDU = */ 0, 6,
+				(byte) Oc.SuccessFinal, /* EmptyBodyPDU = */ 0, 6,
 				(byte) Hc.EndOfBody, 0,3
 	                        };
 			var ins1 = new MemoryStream(GetZeroLengthBody_Response, false);
@@ -677,24 +677,24 @@ namespace Obtario.Obex.Tests.Session
 			// The first two replies carry only metadata. 17 = 3 + 14 (Type). 26 = 3 + 5
 			// (Time4Byte) + 18 (Time). Read must keep sending Gets past them without returning 0.
 			byte[] GetMany_Response = {
-                                   (byte) Oc.OkFinal, 0, 17, (byte) Hc.Type, 0,14,
+                                   (byte) Oc.ContinueFinal, 0, 17, (byte) Hc.Type, 0,14,
                                       (byte) 't', (byte) 'e', (byte) 'x', (byte) 't', (byte) '/', (byte) 'p', (byte) 'l', (byte) 'a', (byte) 'i', (byte) 'n', (byte) 0,
-                                   (byte) Oc.OkFinal, 0, 26, (byte) Hc.Time4Byte, 0,0, 0,10,
+                                   (byte) Oc.ContinueFinal, 0, 26, (byte) Hc.Time4Byte, 0,0, 0,10,
                                       (byte) Hc.Time, 0,18,
                                     (byte) 50,  (byte) 48,  (byte) 48,  (byte) 54,  (byte) 48,  (byte) 53,
                                     (byte) 48,  (byte) 49,  (byte) 84,  (byte) 49,  (byte) 48,  (byte) 49,
                                     (byte) 57,  (byte) 48,  (byte) 48,
-                                (byte) Oc.OkFinal, 0, 16, (byte) Hc.Body, 0,13, 
+                                (byte) Oc.ContinueFinal, 0, 16, (byte) Hc.Body, 0,13, 
                                      1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-				(byte) Oc.OkFinal, 0, 16, (byte) Hc.Body, 0, 13, 
+				(byte) Oc.ContinueFinal, 0, 16, (byte) Hc.Body, 0, 13, 
                                      11, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-                                    (byte) Oc.OkFinal, 0, 16, (byte) Hc.Body, 0, 13, 
+                                    (byte) Oc.ContinueFinal, 0, 16, (byte) Hc.Body, 0, 13, 
                                      21, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-                                    (byte) Oc.OkFinal, 0, 16, (byte) Hc.Body, 0, 13, 
+                                    (byte) Oc.ContinueFinal, 0, 16, (byte) Hc.Body, 0, 13, 
                                      31, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-                                    (byte) Oc.OkFinal, 0, 16, (byte) Hc.Body, 0, 13, 
+                                    (byte) Oc.ContinueFinal, 0, 16, (byte) Hc.Body, 0, 13, 
                                      41, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-				(byte) Oc.ConEoB, 0, 6, (byte) Hc.EndOfBody, 0, 3
+				(byte) Oc.SuccessFinal, 0, 6, (byte) Hc.EndOfBody, 0, 3
 			};
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new PairOfStream(ins, outs); /* no server outs, always succeed write */
@@ -724,7 +724,7 @@ namespace Obtario.Obex.Tests.Session
 			gos.Close();
 
 			// Eight Gets: two for the metadata replies, five for the body packets and one for
-			// ConEoB.
+			// SuccessFinal.
 			byte[] GetMany_ExpectedReq = {
 				(byte) Oc.Get | (byte) Feat.Final,  0, 3,
 				(byte) Oc.Get | (byte) Feat.Final,  0, 3,
@@ -748,10 +748,10 @@ namespace Obtario.Obex.Tests.Session
 			// The final reply has length 3 and no EndOfBody header. This test expects that to be
 			// treated as a protocol violation.
 			byte[] GetTo_Response = {
-		                (byte) Oc.OkFinal, 0, 16, /* will be rejected as it is, but partially read!!! */
+		                (byte) Oc.ContinueFinal, 0, 16, /* will be rejected as it is, but partially read!!! */
 				(byte) Hc.Body, 0,13,
 				 1, 2 , 3, 4, 5, 6, 7, 8, 9, 10,
-				(byte) Oc.ConEoB, 0, 3};
+				(byte) Oc.SuccessFinal, 0, 3};
 
 			var ins = new MemoryStream(GetTo_Response, false);
 			var pps = new PairOfStream(ins, outs); /* no server outs, always succeed write */

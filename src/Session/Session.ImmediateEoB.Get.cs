@@ -21,7 +21,7 @@ namespace Obtario.Obex.Tests.Session
 			// then headers. Here 6 = 3 for the reply plus 3 for an EndOfBody header with no data,
 			// so the whole body is empty.
 			byte[] GetMany_Response= {
-		                (byte) Oc.ConEoB, /* ConEoB now ok here But ! */
+		                (byte) Oc.SuccessFinal, /* SuccessFinal now ok here But ! */
 		                0, 6,
 		                (byte) Hc.EndOfBody, 0, 3
 			};
@@ -37,7 +37,7 @@ namespace Obtario.Obex.Tests.Session
 			byte[] buff = new byte[10];
 			// The first Read has to consume this packet before it can tell the body is empty, so
 			// it returns 0 only after parsing the EndOfBody header.
-			Assert.AreEqual(0, gos.Read (buff, 0, buff.Length)); /* the complication with ConEoB is that it 
+			Assert.AreEqual(0, gos.Read (buff, 0, buff.Length)); /* the complication with SuccessFinal is that it 
 				 * can be identified late, with respect of the
 				 * beginning of its PDU; in this case the body
 				 *is actually empty, but we will be able to
@@ -54,7 +54,7 @@ namespace Obtario.Obex.Tests.Session
 			// Same empty-body reply. Close must accept a final reply it has already received even
 			// though Read was never called.
 			byte[] GetMany_Response= {
-		                (byte) Oc.ConEoB, /* ConEoB now ok here But ! */
+		                (byte) Oc.SuccessFinal, /* SuccessFinal now ok here But ! */
 		                0, 6,
 		                (byte) Hc.EndOfBody, 0, 3
 			};
@@ -65,7 +65,7 @@ namespace Obtario.Obex.Tests.Session
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);
 			var os= Test_Session_GetStream.Factory_ObexSessionBig(pps);
 
-			// Get has already sent its request and received the ConEoB reply, so Close has no
+			// Get has already sent its request and received the SuccessFinal reply, so Close has no
 			// Abort to send.
 			ObexGetStream gos =os.Get(null);
 
@@ -73,12 +73,12 @@ namespace Obtario.Obex.Tests.Session
 		}
 
 		[Test]
-		public void getPeerReturnEoBWithContentImmediately()  /* ConEoB now ok here */
+		public void getPeerReturnEoBWithContentImmediately()  /* SuccessFinal now ok here */
 		{
 			// 16 = 3 for the reply plus 13 for EndOfBody (3 header bytes plus 10 data bytes). Body
 			// data may arrive in the same final packet.
 			byte[] GetMany_Response= {
-		                (byte) Oc.ConEoB, /* ConEoB now ok here also with body*/
+		                (byte) Oc.SuccessFinal, /* SuccessFinal now ok here also with body*/
 				0, 16,
 				(byte) Hc.EndOfBody, 0,13,
 				 0, 1, 2 , 3, 4, 5, 6, 7, 8, 9,
@@ -104,11 +104,11 @@ namespace Obtario.Obex.Tests.Session
 		}
 
 		[Test]
-		public void getPeerReturnEoBWithContentImmediately_NeverHavingCalledRead()  /* ConEoB now ok here */
+		public void getPeerReturnEoBWithContentImmediately_NeverHavingCalledRead()  /* SuccessFinal now ok here */
 		{
 			// Close without Read must also accept a final reply that still holds unread body data.
 			byte[] GetMany_Response= {
-		                (byte) Oc.ConEoB, /* ConEoB now ok here also with body*/
+		                (byte) Oc.SuccessFinal, /* SuccessFinal now ok here also with body*/
 				0, 16,
 				(byte) Hc.EndOfBody, 0,13,
 				 0, 1, 2 , 3, 4, 5, 6, 7, 8, 9,

@@ -50,9 +50,9 @@ namespace Obtario.Obex.Tests.Session
         public void getTo_ManyPackets()
         {
             byte[] responses = {
-                (byte)Oc.OkFinal, 0, 8, (byte)Hc.Body, 0, 5, 1, 2,
-                (byte)Oc.OkFinal, 0, 9, (byte)Hc.Body, 0, 6, 3, 4, 5,
-                (byte)Oc.ConEoB, 0, 7, (byte)Hc.EndOfBody, 0, 4, 6,
+                (byte)Oc.ContinueFinal, 0, 8, (byte)Hc.Body, 0, 5, 1, 2,
+                (byte)Oc.ContinueFinal, 0, 9, (byte)Hc.Body, 0, 6, 3, 4, 5,
+                (byte)Oc.SuccessFinal, 0, 7, (byte)Hc.EndOfBody, 0, 4, 6,
             };
             var outs = new MemoryStream(64);
             var ins = new MemoryStream(responses, false);

@@ -29,15 +29,14 @@ namespace Obtario.TestsInfrastructure
 
 namespace Obtario.Obex.Tests
 {
-    /// <summary>Opcodes and response codes. OkFinal is a Continue reply, ConEoB the Success
-    /// reply that ends a body.</summary>
+    /// <summary>Opcodes and response codes.</summary>
     public enum Oc : byte
     {
         Get = 0x03,
         Abort = 0xFF,
         NotImplemented = 0x51,
-        OkFinal = 0x90,
-        ConEoB = 0xA0,
+        ContinueFinal = 0x90,
+        SuccessFinal = 0xA0,
     }
 
     public enum Feat : byte
