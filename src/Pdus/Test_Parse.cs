@@ -412,7 +412,7 @@ namespace Obtario.Obex.Tests.Pdus
             int chunkSize = 65529;
             chunkSize = chunkSize/2*2;   //round down to even number, so final will fit
             Byte[] basePart = new Byte[chunkSize];
-            byte[] valA, pduBuf;
+            byte[] valA;
             string ehh;
             ObexPduFactory pduFact;
             ObexParsedPdu pdu;

@@ -135,8 +135,6 @@ namespace Obtario.Obex.Tests.Session
 
 		[Test]
 		public void getEarlyClose() {
-			var merge= new MemoryStream();
-
 			// The capacity is only an initial size. MemoryStream grows, and the assertions read
 			// only up to outs.Length.
 			var outs = new MemoryStream(64); /* 64 = some large debugging vale */
@@ -167,8 +165,6 @@ namespace Obtario.Obex.Tests.Session
 
 		[Test]
 		public void getEarlyClose_Good_ThenGood() {
-			var merge= new MemoryStream();
-
 			var outs = new MemoryStream(64); /* 64 = some large debugging vale */
 			var ins = new MemoryStream(GetMany_CloseAfter2Reads_ThenGood_Response, false);
 			var pps = new PairOfStream(ins, outs); /* no server outs, always succeed write */
@@ -214,8 +210,6 @@ namespace Obtario.Obex.Tests.Session
 
 		[Test]
 		public void getEarlyClose_Bad_ThenGood() {
-			var merge= new MemoryStream();
-
 			var outs = new MemoryStream(64); /* 64 = some large debugging vale */
 			var ins = new MemoryStream(GetMany_CloseAfter2Reads_Bad_ThenGood_Response, false);
 			var pps = new PairOfStream(ins, outs); /* no server outs, always succeed write */
@@ -610,8 +604,6 @@ namespace Obtario.Obex.Tests.Session
 
 		[Test]
 		public void getMany() {
-			
-			var merge= new MemoryStream();
 			var outs = new MemoryStream(64); /* 64 = some large debugging vale */
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new PairOfStream(ins, outs); /* no server outs, always succeed write */

@@ -26,7 +26,6 @@ namespace Obtario.Obex.Tests.Session
 		                (byte) Hc.EndOfBody, 0, 3
 			};
 
-			var mergo= new MemoryStream();
 			var outs = new MemoryStream(64);
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);
@@ -59,7 +58,6 @@ namespace Obtario.Obex.Tests.Session
 		                (byte) Hc.EndOfBody, 0, 3
 			};
 
-			var mergo= new MemoryStream();
 			var outs = new MemoryStream(64);
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);
@@ -84,7 +82,6 @@ namespace Obtario.Obex.Tests.Session
 				 0, 1, 2 , 3, 4, 5, 6, 7, 8, 9,
 			};
 
-			var mergo= new MemoryStream();
 			var outs = new MemoryStream(64);
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);
@@ -114,7 +111,6 @@ namespace Obtario.Obex.Tests.Session
 				 0, 1, 2 , 3, 4, 5, 6, 7, 8, 9,
 			};
 
-			var mergo= new MemoryStream();
 			var outs = new MemoryStream(64);
 			var ins = new MemoryStream(GetMany_Response, false);
 			var pps = new Obtario.TestsInfrastructure.CanBlockReadUntilNWritesPairOfStream(ins, outs);

@@ -441,7 +441,6 @@ namespace Obtario.Obex.Tests.Session
         [Test, ExpectedException(typeof(ObexResponseException), "Unexpected OBEX response code: 0xC0 (BadRequest).")]
         public void putSimpleMany_FailAt0()
         {
-            MemoryStream inward1 = new MemoryStream(body_Many, false);
             MemoryStream outwards = new MemoryStream(64);
             MemoryStream inwards = new MemoryStream(responses_Many_FailAt0, false);
 
@@ -459,7 +458,6 @@ namespace Obtario.Obex.Tests.Session
         [Test, ExpectedException(typeof(ObexResponseException), "Unexpected OBEX response code: 0xC0 (BadRequest).")]
         public void putSimpleMany_FailAtFinal()
         {
-            MemoryStream inward1 = new MemoryStream(body_Many, false);
             MemoryStream outwards = new MemoryStream(64);
             MemoryStream inwards = new MemoryStream(responses_Many_FailAtFinal, false);
 
@@ -478,7 +476,6 @@ namespace Obtario.Obex.Tests.Session
         [Test]
         public void putSimpleMany_FailAtFinal_ThenGood()
         {
-            MemoryStream inward1 = new MemoryStream(body_Many, false);
             MemoryStream outwards = new MemoryStream(64);
             MemoryStream inwards = new MemoryStream(responses_Many_FailAtFinal_ThenGood, false);
 
