@@ -413,7 +413,7 @@ namespace Obtario.Obex.Tests.Pdus
             chunkSize = chunkSize/2*2;   //round down to even number, so final will fit
             Byte[] basePart = new Byte[chunkSize];
             byte[] valA;
-            string ehh;
+            string expected;
             ObexPduFactory pduFact;
             ObexParsedPdu pdu;
 // contents of header
@@ -429,7 +429,7 @@ namespace Obtario.Obex.Tests.Pdus
             beginning.CopyTo(valA, 0);
             basePart.CopyTo(valA, 6);
 //  expected result string
-            ehh = string.Empty.PadRight((chunkSize-1)/2, 'z');
+            expected = string.Empty.PadRight((chunkSize-1)/2, 'z');
 // go
             pduFact = getPduF();
             pdu = pduFact.Parse(ObexPduType.Response, valA, valA.Length);
@@ -439,7 +439,7 @@ namespace Obtario.Obex.Tests.Pdus
             Assert.IsNotNull(pdu.Headers, "Should return header(s)");
             Assert.AreEqual(1, pdu.Headers.Count, "Should return 1 header");
             Assert.IsTrue(pdu.Headers.Contains(ObexHeaderId.Name), "Header should exist of ID 0x01");
-            Assert.AreEqual(ehh, pdu.Headers.GetString(ObexHeaderId.Name));
+            Assert.AreEqual(expected, pdu.Headers.GetString(ObexHeaderId.Name));
         }
 
         [Test]

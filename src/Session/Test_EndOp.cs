@@ -18,11 +18,11 @@ namespace Obtario.Obex.Tests.Session
         [Test]
         public void endSame()
         {
-            var httpSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession((Stream)null, 0x1000);
 
             // Start then End GET.
-            httpSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
-            httpSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
             // fine.
         }
 
@@ -33,15 +33,15 @@ namespace Obtario.Obex.Tests.Session
         [ExpectedException(typeof(InvalidOperationException), "ExMsg_NoOpInProgress")]
         public void endTwiceDefaultStrictValue()
         {
-            var httpSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession((Stream)null, 0x1000);
 
             // Start then End GET.
-            httpSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
-            httpSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
 
             // Now End GET, and no op in progress is wrong.
             // (the default is strict, so throws)
-            httpSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
             //
 
             Assert.Fail("should have thrown!");
@@ -53,30 +53,30 @@ namespace Obtario.Obex.Tests.Session
         [Test]
         public void endTwiceWNonStrict()
         {
-            var httpSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession((Stream)null, 0x1000);
 
             // Start then End GET.
-            httpSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
-            httpSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
 
             // Now End GET, and no op in progress is wrong.
             // but we specify lax.
-            httpSess.EndOp(ObexClientSession.ActiveOperation.GetStream, false);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.GetStream, false);
         }
 
         [Test]
         [ExpectedException(typeof(InvalidOperationException), "ExMsg_NoOpInProgress")]
         public void endTwiceWStrict()
         {
-            var httpSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession((Stream)null, 0x1000);
 
             // Start then End GET.
-            httpSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
-            httpSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.GetStream);
 
             // Now End GET, and no op in progress is wrong.
             // specify strict
-            httpSess.EndOp(ObexClientSession.ActiveOperation.GetStream, true);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.GetStream, true);
         }
 
         /// <summary>
@@ -87,12 +87,12 @@ namespace Obtario.Obex.Tests.Session
         [ExpectedException(typeof(InvalidOperationException), "Internal error: Ending a non-active operation.")]
         public void endDifferent()
         {
-            var httpSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession((Stream)null, 0x1000);
 
             // Start a GET
-            httpSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
             // and end a PUT
-            httpSess.EndOp(ObexClientSession.ActiveOperation.PutStream);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.PutStream);
             //
 
             Assert.Fail("should have thrown!");
@@ -105,12 +105,12 @@ namespace Obtario.Obex.Tests.Session
         [ExpectedException(typeof(InvalidOperationException), "Internal error: Ending a non-active operation.")]
         public void endDifferentWNonStrict()
         {
-            var httpSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession((Stream)null, 0x1000);
 
             // Start a GET
-            httpSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
+            obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
             // and end a PUT
-            httpSess.EndOp(ObexClientSession.ActiveOperation.PutStream, false);
+            obexSess.EndOp(ObexClientSession.ActiveOperation.PutStream, false);
             //
 
             Assert.Fail("should have thrown!");

@@ -28,9 +28,9 @@ namespace Obtario.Obex.Tests.Session
             respOkBuf = new byte[3] { 0xA0, 0x00, 0x03 };
             strmIn = new MemoryStream(respOkBuf, false);
             PairOfStream pairStreams = new PairOfStream(strmIn, bufstrmMainIn);
-            var fooSess = new OcsWithDelete(pairStreams, 0xffff);
+            var obexSess = new OcsWithDelete(pairStreams, 0xffff);
             //
-            fooSess.Delete((ObexHeaderCollection)null);
+            obexSess.Delete((ObexHeaderCollection)null);
             //
             byte[] expected; byte[] observed; int observedLength;
             // Opcode 0x82 with length 3, and no headers because none were given and no connection
@@ -49,12 +49,12 @@ namespace Obtario.Obex.Tests.Session
             respOkBuf = new byte[3] { 0xA0, 0x00, 0x03 };
             strmIn = new MemoryStream(respOkBuf, false);
             PairOfStream pairStreams = new PairOfStream(strmIn, bufstrmMainIn);
-            var fooSess = new OcsWithDelete(pairStreams, 0xffff)
+            var obexSess = new OcsWithDelete(pairStreams, 0xffff)
             {
                 ConnectionId = 0x7F,
             };
             //
-            fooSess.Delete((ObexHeaderCollection)null);
+            obexSess.Delete((ObexHeaderCollection)null);
             //
             byte[] expected; byte[] observed; int observedLength;
             // The connection id header 0xCB carries a four-byte big-endian value, so 0x7F becomes
@@ -73,12 +73,12 @@ namespace Obtario.Obex.Tests.Session
             respOkBuf = new byte[3] { 0xA0, 0x00, 0x03 };
             strmIn = new MemoryStream(respOkBuf, false);
             PairOfStream pairStreams = new PairOfStream(strmIn, bufstrmMainIn);
-            var fooSess = new OcsWithDelete(pairStreams, 0xffff)
+            var obexSess = new OcsWithDelete(pairStreams, 0xffff)
             {
                 ConnectionId = 0x7F,
             };
             //
-            fooSess.Delete("abc");
+            obexSess.Delete("abc");
             //
             byte[] expected; byte[] observed; int observedLength;
             // The Name header 0x01 holds "abc" as big-endian UTF-16 plus a two-byte null, so its
@@ -105,12 +105,12 @@ namespace Obtario.Obex.Tests.Session
             respOkBuf = new byte[3] { 0xA0, 0x00, 0x03 };
             strmIn = new MemoryStream(respOkBuf, false);
             PairOfStream pairStreams = new PairOfStream(strmIn, bufstrmMainIn);
-            var fooSess = new OcsWithDelete(pairStreams, 0xffff);
+            var obexSess = new OcsWithDelete(pairStreams, 0xffff);
             //
             var headers = new ObexHeaderCollection();
             headers.Add(ObexHeaderId.Name, "abc");
             headers.Add(ObexHeaderId.Body, new byte[] { 1, 2, 3 });
-            fooSess.Delete(headers);
+            obexSess.Delete(headers);
             //
             Assert.Fail("should have thrown!");
         }

@@ -19,58 +19,58 @@ namespace Obtario.Obex.Tests.Session
         [Test]
         public void createNoDispose_CheckStreamOpen()
         {
-            var mainStrimm = new MemoryStream();
-            Assert.IsTrue(mainStrimm.CanWrite);
-            Assert.IsTrue(mainStrimm.CanRead);
+            var mainStream = new MemoryStream();
+            Assert.IsTrue(mainStream.CanWrite);
+            Assert.IsTrue(mainStream.CanRead);
             //
-            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStrimm);
+            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStream);
             //
-            Assert.IsTrue(mainStrimm.CanWrite);
-            Assert.IsTrue(mainStrimm.CanRead);
+            Assert.IsTrue(mainStream.CanWrite);
+            Assert.IsTrue(mainStream.CanRead);
         }
 
         [Test]
         public void createDispose_CheckStreamClosed()
         {
-            var mainStrimm = new MemoryStream();
-            Assert.IsTrue(mainStrimm.CanWrite);
-            Assert.IsTrue(mainStrimm.CanRead);
+            var mainStream = new MemoryStream();
+            Assert.IsTrue(mainStream.CanWrite);
+            Assert.IsTrue(mainStream.CanRead);
             //
-            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStrimm);
+            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStream);
             obexSess.Dispose();
             //
-            Assert.IsFalse(mainStrimm.CanWrite);
-            Assert.IsFalse(mainStrimm.CanRead);
+            Assert.IsFalse(mainStream.CanWrite);
+            Assert.IsFalse(mainStream.CanRead);
         }
 
         [Test]
         public void createNoCloseInput_Dispose_CheckStreamNotClosed()
         {
-            var mainStrimm = new MemoryStream();
-            Assert.IsTrue(mainStrimm.CanWrite);
-            Assert.IsTrue(mainStrimm.CanRead);
+            var mainStream = new MemoryStream();
+            Assert.IsTrue(mainStream.CanWrite);
+            Assert.IsTrue(mainStream.CanRead);
             //
-            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStrimm);
+            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStream);
             // With CloseInput false, the caller keeps ownership of the stream.
             obexSess.CloseInput = false;
             obexSess.Dispose();
             //
-            Assert.IsTrue(mainStrimm.CanWrite);
-            Assert.IsTrue(mainStrimm.CanRead);
+            Assert.IsTrue(mainStream.CanWrite);
+            Assert.IsTrue(mainStream.CanRead);
         }
 
         [Test]
         [ExpectedException(typeof(ObjectDisposedException), "Cannot access a closed Stream.")]
         public void createDisposeCheckClosed()
         {
-            var mainStrimm = new MemoryStream();
-            Assert.IsTrue(mainStrimm.CanWrite);
-            Assert.IsTrue(mainStrimm.CanRead);
+            var mainStream = new MemoryStream();
+            Assert.IsTrue(mainStream.CanWrite);
+            Assert.IsTrue(mainStream.CanRead);
             //
-            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStrimm);
+            var obexSess = Test_Session_Put.Factory_ObexSessionBig(mainStream);
             obexSess.Dispose();
-            Assert.IsFalse(mainStrimm.CanWrite);
-            Assert.IsFalse(mainStrimm.CanRead);
+            Assert.IsFalse(mainStream.CanWrite);
+            Assert.IsFalse(mainStream.CanRead);
             //
             obexSess.SetPath("fred");
         }
