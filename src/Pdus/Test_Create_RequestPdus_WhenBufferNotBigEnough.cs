@@ -92,7 +92,7 @@ namespace Obtario.Obex.Tests.Pdus
 		private ObexHeaderCollection headersWithOneByte()
 		{
 			return new ObexHeaderCollection() {
-				{ ObexHeaderId.UnusedOneByte, (int)(testDataOneByte) }
+				{ ObexHeaderId.UnusedOneByte, testDataOneByte }
 			} ;
 		}
 		/// <summary>

@@ -44,7 +44,7 @@ namespace Obtario.Obex.Tests.Pdus
             ObexPduFactory pduFact = getPduF();
             ObexParsedResponsePdu response = pduFact.ParseResponseToConnect(pduBuf, pduBuf.Length);
             Assert.AreEqual(0, response.ExtraLength);
-            Assert.AreEqual(ObexResponseCode.Success, (ObexResponseCode)response.ResponseCode);
+            Assert.AreEqual(ObexResponseCode.Success, response.ResponseCode);
             Assert.AreEqual(1, response.Headers.Count);
             Assert.AreEqual(new byte[] { 0x10, 0x00, 0x09, 0x00 },
                 response.Headers.GetByteSeq(ObexHeaderId.ProxyPreHeadersBytes));
@@ -63,7 +63,7 @@ namespace Obtario.Obex.Tests.Pdus
             ObexPduFactory pduFact = getPduF();
             ObexParsedResponsePdu response = pduFact.ParseResponseToConnect(pduBuf, pduBuf.Length);
             Assert.AreEqual(0, response.ExtraLength);
-            Assert.AreEqual(ObexResponseCode.Success, (ObexResponseCode)response.ResponseCode);
+            Assert.AreEqual(ObexResponseCode.Success, response.ResponseCode);
             Assert.AreEqual(2, response.Headers.Count);
             Assert.AreEqual(new byte[] { 0x10, 0x00, 0x09, 0x00 },
                 response.Headers.GetByteSeq(ObexHeaderId.ProxyPreHeadersBytes));
@@ -82,7 +82,7 @@ namespace Obtario.Obex.Tests.Pdus
             ObexPduFactory pduFact = getPduF();
             ObexParsedResponsePdu response = pduFact.ParseResponseToConnect(pduBuf, pduBuf.Length);
             Assert.AreEqual(0, response.ExtraLength);
-            Assert.AreEqual(ObexResponseCode.Success, (ObexResponseCode)response.ResponseCode);
+            Assert.AreEqual(ObexResponseCode.Success, response.ResponseCode);
             Assert.AreEqual(1, response.Headers.Count);
             Assert.AreEqual(new byte[] { 0x10, 0x00, 0xFF, 0xFF }, response.Headers.GetByteSeq(ObexHeaderId.ProxyPreHeadersBytes));
             Assert.AreEqual(65535, pduFact.m_mruPeer);
@@ -101,7 +101,7 @@ namespace Obtario.Obex.Tests.Pdus
             ObexPduFactory pduFact = getPduF();
             ObexParsedResponsePdu response = pduFact.ParseResponse(pduBuf, pduBuf.Length);
             Assert.AreEqual(0, response.ExtraLength);
-            Assert.AreEqual(ObexResponseCode.Success, (ObexResponseCode)response.ResponseCode);
+            Assert.AreEqual(ObexResponseCode.Success, response.ResponseCode);
             Assert.AreEqual(1, response.Headers.Count);
             Assert.AreEqual("Ëz", response.Headers.GetString((ObexHeaderId)0x10));
         }

@@ -18,7 +18,7 @@ namespace Obtario.Obex.Tests.Session
         [Test]
         public void endSame()
         {
-            var obexSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession(null, 0x1000);
 
             // Start then End GET.
             obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
@@ -33,7 +33,7 @@ namespace Obtario.Obex.Tests.Session
         [ExpectedException(typeof(InvalidOperationException), "ExMsg_NoOpInProgress")]
         public void endTwiceDefaultStrictValue()
         {
-            var obexSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession(null, 0x1000);
 
             // Start then End GET.
             obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
@@ -53,7 +53,7 @@ namespace Obtario.Obex.Tests.Session
         [Test]
         public void endTwiceWNonStrict()
         {
-            var obexSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession(null, 0x1000);
 
             // Start then End GET.
             obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
@@ -68,7 +68,7 @@ namespace Obtario.Obex.Tests.Session
         [ExpectedException(typeof(InvalidOperationException), "ExMsg_NoOpInProgress")]
         public void endTwiceWStrict()
         {
-            var obexSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession(null, 0x1000);
 
             // Start then End GET.
             obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
@@ -87,7 +87,7 @@ namespace Obtario.Obex.Tests.Session
         [ExpectedException(typeof(InvalidOperationException), "Internal error: Ending a non-active operation.")]
         public void endDifferent()
         {
-            var obexSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession(null, 0x1000);
 
             // Start a GET
             obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);
@@ -105,7 +105,7 @@ namespace Obtario.Obex.Tests.Session
         [ExpectedException(typeof(InvalidOperationException), "Internal error: Ending a non-active operation.")]
         public void endDifferentWNonStrict()
         {
-            var obexSess = new ObexClientSession((Stream)null, 0x1000);
+            var obexSess = new ObexClientSession(null, 0x1000);
 
             // Start a GET
             obexSess.SetOp(ObexClientSession.ActiveOperation.GetStream);

@@ -49,7 +49,7 @@ namespace Obtario.Obex.Tests.Session
             respOkBuf = new byte[] { 0xA0, 0x00, 0x03,  0xA0, 0x00, 0x07, 0x10, 0x00, 0x01, 0x00 };
             respInStrm = new MemoryStream(respOkBuf, false);
             PairOfStream pairStreams = new PairOfStream(respInStrm, bufstrmMainIn);
-            ObexClientSession bgs = Factory_ObexSession((Stream)pairStreams);
+            ObexClientSession bgs = Factory_ObexSession(pairStreams);
             //
             bgs.Abort();
             bgs.Connect();
@@ -105,7 +105,7 @@ namespace Obtario.Obex.Tests.Session
             respOkBuf = new byte[] { 0x90, 0x00, 0x07, 0x10, 0x00, 0x01, 0x00 };
             respInStrm = new MemoryStream(respOkBuf, false);
             PairOfStream pairStreams = new PairOfStream(respInStrm, bufstrmMainIn);
-            ObexClientSession bgs = Factory_ObexSession((Stream)pairStreams);
+            ObexClientSession bgs = Factory_ObexSession(pairStreams);
             //
             bgs.Connect();
             //
@@ -130,7 +130,7 @@ namespace Obtario.Obex.Tests.Session
             respOkBuf = new byte[] { 0x90, 0x00, 0x07, 0x10, 0x00 };
             respInStrm = new MemoryStream(respOkBuf, false);
             PairOfStream pairStreams = new PairOfStream(respInStrm, bufstrmMainIn);
-            ObexClientSession bgs = Factory_ObexSession((Stream)pairStreams);
+            ObexClientSession bgs = Factory_ObexSession(pairStreams);
             //
             bgs.Connect();
             //
@@ -149,7 +149,7 @@ namespace Obtario.Obex.Tests.Session
             respInStrm = new MemoryStream(respOkBuf, false);
             //
             PairOfStream pairStreams = new PairOfStream(respInStrm, bufstrmMainIn);
-            ObexClientSession bgs = Factory_ObexSession((Stream)pairStreams);
+            ObexClientSession bgs = Factory_ObexSession(pairStreams);
             //
             bgs.Connect();
             //
@@ -171,7 +171,7 @@ namespace Obtario.Obex.Tests.Session
             respInStrm = new MemoryStream(respOkBuf, false);
             //
             PairOfStream pairStreams = new PairOfStream(respInStrm, bufstrmMainIn);
-            ObexClientSession bgs = Factory_ObexSession((Stream)pairStreams);
+            ObexClientSession bgs = Factory_ObexSession(pairStreams);
             //
             bgs.Connect(ObexConstant.Target.FolderBrowsing);
             //
@@ -202,7 +202,7 @@ namespace Obtario.Obex.Tests.Session
             respInStrm = new MemoryStream(respOkBuf, false);
             //
             PairOfStream pairStreams = new PairOfStream(respInStrm, bufstrmMainIn);
-            ObexClientSession bgs = Factory_ObexSession((Stream)pairStreams);
+            ObexClientSession bgs = Factory_ObexSession(pairStreams);
             //
             bgs.Connect(ObexConstant.Target.FolderBrowsing);
             //
@@ -230,7 +230,7 @@ namespace Obtario.Obex.Tests.Session
             respInStrm = new MemoryStream(respOkBuf, false);
             //
             PairOfStream pairStreams = new PairOfStream(respInStrm, bufstrmMainIn);
-            ObexClientSession bgs = Factory_ObexSession((Stream)pairStreams);
+            ObexClientSession bgs = Factory_ObexSession(pairStreams);
             //
             bgs.Connect(ObexConstant.Target.FolderBrowsing);
             //
@@ -259,7 +259,7 @@ namespace Obtario.Obex.Tests.Session
             respInStrm = new MemoryStream(respOkBuf, false);
             //
             PairOfStream pairStreams = new PairOfStream(respInStrm, bufstrmMainIn);
-            ObexClientSession bgs = Factory_ObexSession((Stream)pairStreams);
+            ObexClientSession bgs = Factory_ObexSession(pairStreams);
             //
             bgs.Connect(ObexConstant.Target.FolderBrowsing);
             //

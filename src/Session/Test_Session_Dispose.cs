@@ -91,7 +91,7 @@ namespace Obtario.Obex.Tests.Session
             to.StreamA.Write(GetResponseNoEnd, 0, GetResponseNoEnd.Length);
             //
             ObexClientSession obexSess = Test_Session_Put.Factory_ObexSessionBig(to.StreamB);
-            var stream = obexSess.Get((ObexHeaderCollection)null);
+            var stream = obexSess.Get(null);
             //
             AsyncCallback del = delegate
             {

@@ -287,7 +287,7 @@ namespace Obtario.Obex.Tests.Session
             // Header lengths: Name is 3 + 2 × ("aa.txt" + terminator) = 3 + 14 = 17, Type is 3 +
             // 10 ASCII bytes + null = 14, and Length is a 5-byte four-byte-value header. Total 3 +
             // 17 + 14 + 5 = 39.
-            cs.PutFrom(sendBuf, "aa.txt", "text/plain", (uint)sendbufBytes.Length);
+            cs.PutFrom(sendBuf, "aa.txt", "text/plain", sendbufBytes.Length);
 
             byte[] respsBytesExpected = new byte[] {
                     (byte)ObexOpCode.Put, 0, 39,
