@@ -48,7 +48,7 @@ namespace Obtario.Obex.Tests.Pdus
 		[Test]
 		public void VerifyTestSettings()
 		{
-			Assert.AreEqual( 6, testData.Length) ; // Data field is 6 bytes.
+			Assert.AreEqual( testData_Length, testData.Length) ; // Data field is 6 bytes.
 		}
 
 		/// <summary>
@@ -113,7 +113,7 @@ namespace Obtario.Obex.Tests.Pdus
 		private ObexHeaderCollection headersWithFourByte()
 		{
 			return new ObexHeaderCollection() {
-				{ ObexHeaderId.CreatorId, (int)(testDataOneByte) }
+				{ ObexHeaderId.CreatorId, testDataFourByte }
 			} ;
 		}
 

@@ -62,8 +62,8 @@ namespace Obtario.Obex.Tests.Pdus
             "Illegal Maximum packet size value, being zero, negative, or greater than 65535.")]
         public void localBad() {
             ObexPduFactory pdus = Tests_Values.getPduF();
-            pdus.LocalMru = -1;
-            Assert.AreEqual(-1, pdus.LocalMru);
+            pdus.LocalMru = aBadMru;
+            Assert.AreEqual(aBadMru, pdus.LocalMru);
         }
 
         [Test]
@@ -79,8 +79,8 @@ namespace Obtario.Obex.Tests.Pdus
             "Illegal Maximum packet size value, being zero, negative, or greater than 65535.")]
         public void peerBad() {
             ObexPduFactory pdus = Tests_Values.getPduF();
-            pdus.PeerMru = -1;
-            Assert.AreEqual(-1, pdus.PeerMru);
+            pdus.PeerMru = aBadMru;
+            Assert.AreEqual(aBadMru, pdus.PeerMru);
         }
 
         [Test]
@@ -93,8 +93,8 @@ namespace Obtario.Obex.Tests.Pdus
         [ExpectedException(typeof(ArgumentException),
             "Illegal Maximum packet size value, being zero, negative, or greater than 65535.")]
         public void cntrBad() {
-            ObexPduFactory pdus = Tests_Values.getPduF(-1);
-            Assert.AreEqual(-1, pdus.m_mruLocal);
+            ObexPduFactory pdus = Tests_Values.getPduF(aBadMru);
+            Assert.AreEqual(aBadMru, pdus.m_mruLocal);
         }
 
 
@@ -139,9 +139,9 @@ namespace Obtario.Obex.Tests.Pdus
             "Illegal Maximum packet size value, being zero, negative, or greater than 65535.")]
         public void mtuBad() {
             ObexPduFactory pdus = Tests_Values.getPduF();
-            pdus.Mtu = -1;
+            pdus.Mtu = aBadMru;
             Assert.Fail("should have thrown!");
-            Assert.AreEqual(-1, pdus.Mtu);
+            Assert.AreEqual(aBadMru, pdus.Mtu);
         }
 
         [Test]
